@@ -9,6 +9,7 @@ using System.Windows;
 using System.Windows.Media;
 using System.Xml.Linq;
 using Earthquakes.BI;
+using IsolatedStorage = Earthquakes.BI.IsolatedStorage;
 using Microsoft.Phone.Controls.Maps.Platform;
 using Microsoft.Phone.Scheduler;
 using SharpGIS;
@@ -415,9 +416,9 @@ namespace Earthquakes
             ActivateNotifications = IsolatedStorage.ReadToIsolatedStorage("ActivateNotifications", false);
             MaxDistancePush = IsolatedStorage.ReadToIsolatedStorage("MaxDistancePush", 50);
             MinMagnitudePush = IsolatedStorage.ReadToIsolatedStorage("MinMagnitudePush", 3d);
-            Units = IsolatedStorage.ReadToIsolatedStorage("Units", DistanceIn.Km);
+            Units = IsolatedStorage.ReadToIsolatedStorage("Units", DistanceIn.Kilometers);
             SortBy = IsolatedStorage.ReadToIsolatedStorage("SortBy", SortBy.Magnitude);
-            ShareVia = IsolatedStorage.ReadToIsolatedStorage("ShareVia", ShareVia.SMS);
+            ShareVia = IsolatedStorage.ReadToIsolatedStorage("ShareVia", ShareVia.Sms);
             SelectedEarthquakeItem = IsolatedStorage.ReadToIsolatedStorage("SelectedEarthquakeItem", new EarthquakeItem());
             // The colour setters read DisplayColors by name, so the list is filled first.
             LoadColors();

@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Navigation;
 using Earthquakes.BI;
+using IsolatedStorage = Earthquakes.BI.IsolatedStorage;
 using Microsoft.Advertising.Mobile.UI;
 using Microsoft.Devices;
 using Microsoft.Phone.Controls;

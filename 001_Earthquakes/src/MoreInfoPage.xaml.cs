@@ -68,7 +68,7 @@ namespace Earthquakes
         private void BtShare(object sender, EventArgs e)
         {
             CreateCapture();
-            if (App.Context.ShareVia == ShareVia.SMS)
+            if (App.Context.ShareVia == ShareVia.Sms)
             {
                 var sms = new SmsComposeTask()
                               {
