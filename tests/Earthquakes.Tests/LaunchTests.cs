@@ -8,21 +8,23 @@ namespace Earthquakes.Tests
         [Fact]
         public void FirstLaunchAsksForLocationOnceAndShowsTheVersion()
         {
-            var first = Play("ok");
+            var first = Start("ok");
 
-            Assert.Contains("Allow access to my location?", first);
-            Assert.Contains("txtApplicationTitle: Earthquakes v1.0", Last(first));
-            Assert.Contains("[past hour] | past day | past 7 days", Last(first));
+            Assert.Contains("Allow access to my location?", Output.ToString());
+            Assert.Contains("txtApplicationTitle: Earthquakes v1.0", first);
+            Assert.Contains("[past hour] | past day | past 7 days", first);
             Assert.True(IsolatedStorage.ReadToIsolatedStorage("AllowAccessLocation", false));
             Assert.False(IsolatedStorage.ReadToIsolatedStorage("IsFirstStart", true));
 
-            var second = Play("tap settings");
+            Output.GetStringBuilder().Clear();
+            Start();
+            var settings = Do("tap settings");
 
-            Assert.DoesNotContain("Allow access to my location?", second);
-            Assert.Contains("tsAllowAccessLocation: Allow access to my location: On", second);
-            Assert.Contains("rbKilometers: (o) kilometers", second);
-            Assert.Contains("rbSortMagnitude: (o) magnitude", second);
-            Assert.Contains("rbShareSms: (o) SMS", second);
+            Assert.DoesNotContain("Allow access to my location?", Output.ToString());
+            Assert.Contains("tsAllowAccessLocation: Allow access to my location: On", settings);
+            Assert.Contains("rbKilometers: (o) kilometers", settings);
+            Assert.Contains("rbSortMagnitude: (o) magnitude", settings);
+            Assert.Contains("rbShareSms: (o) SMS", settings);
         }
     }
 }

@@ -1,7 +1,10 @@
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
+using System.Net;
+using System.Text.RegularExpressions;
 using PhoneHost;
+using UsgsFeed;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -9,33 +12,69 @@ using Xunit;
 namespace Earthquakes.Tests
 {
     /// <summary>
-    /// Each test starts on a phone whose app has never run: no saved settings.
+    /// Each test starts on a phone whose app has never run, with no saved settings; the app's USGS
+    /// URLs reach the feed stand-in, which serves the quakes that the test gives.
     /// </summary>
     public abstract class PhoneTest
     {
+        private static readonly string QuakeFile = Path.GetTempFileName();
+        private static readonly FeedServer Feed = new FeedServer(QuakeFile, 0);
+
+        static PhoneTest()
+        {
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + Feed.Port);
+        }
+
+        protected readonly StringWriter Output = new StringWriter();
+        protected Phone Phone;
+
         protected PhoneTest()
         {
             IsolatedStorageSettings.ApplicationSettings.Clear();
             IsolatedStorageSettings.ApplicationSettings.Save();
+            Quakes();
         }
 
         /// <summary>
-        /// Starts the app on the stand-in phone, carries out the commands as a user types them and
-        /// returns all that the phone printed.
+        /// The feed's quakes, as lines of the feed stand-in's file.
         /// </summary>
-        protected static string Play(params string[] commands)
+        protected static void Quakes(params string[] lines)
         {
-            var output = new StringWriter();
-            new Phone(new StringReader(string.Join("\n", commands)), output).Run();
-            return output.ToString();
+            File.WriteAllLines(QuakeFile, lines);
         }
 
         /// <summary>
-        /// The last screen that the phone printed.
+        /// Launches the app; the answers go to the message boxes that it shows. Returns the screen.
         /// </summary>
-        protected static string Last(string output)
+        protected string Start(params string[] answers)
         {
-            return output.Substring(output.LastIndexOf("--- "));
+            Phone = new Phone(new StringReader(string.Join("\n", answers)), Output);
+            Phone.Launch();
+            return Last();
+        }
+
+        /// <summary>
+        /// Carries out a command as the user types it and returns the screen printed after it.
+        /// </summary>
+        protected string Do(string command)
+        {
+            Phone.Execute(command);
+            return Last();
+        }
+
+        protected string Last()
+        {
+            var all = Output.ToString();
+            return all.Substring(all.LastIndexOf("> ") < 0 ? 0 : all.LastIndexOf("> "));
+        }
+
+        /// <summary>
+        /// The places of the quakes that the screen's list shows, in order.
+        /// </summary>
+        protected static string[] Places(string screen)
+        {
+            return Regex.Matches(screen, @"^  \d+\. M [\d.]+ \(#\w+\) \| ([^|]+?) \|", RegexOptions.Multiline)
+                .Select(m => m.Groups[1].Value).ToArray();
         }
     }
 }
