@@ -89,30 +89,31 @@ namespace Earthquakes
                 return;
             }
 
+            var hasFirst = false;
             if (qsCollection == "EarthquakesPastHour")
             {
                 mapItemsControl.ItemsSource = App.Context.EarthquakesPastHour;
                 EarthquakesItems = App.Context.EarthquakesPastHour.GetEnumerator();
                 // MoveNext positions the enumerator on the first item; without it Current is
                 // undefined and bt_Center would read nothing valid.
-                EarthquakesItems.MoveNext();
+                hasFirst = EarthquakesItems.MoveNext();
             }
             else if (qsCollection == "EarthquakesPastDay")
             {
                 mapItemsControl.ItemsSource = App.Context.EarthquakesPastDay;
                 EarthquakesItems = App.Context.EarthquakesPastDay.GetEnumerator();
-                EarthquakesItems.MoveNext();
+                hasFirst = EarthquakesItems.MoveNext();
             }
             else if (qsCollection == "EarthquakesPast7Days")
             {
                 mapItemsControl.ItemsSource = App.Context.EarthquakesPast7Days;
                 EarthquakesItems = App.Context.EarthquakesPast7Days.GetEnumerator();
-                EarthquakesItems.MoveNext();
+                hasFirst = EarthquakesItems.MoveNext();
             }
 
-            // An unknown collection name leaves EarthquakesItems null, so this line throws rather
-            // than redirecting; only the three names sent by MainPage are expected.
-            if (EarthquakesItems.Current == null)
+            // An empty list, or a collection name other than the three that MainPage sends, has no
+            // first quake; Current is not read here, as an empty list's enumerator throws on it.
+            if (!hasFirst)
             {
                 NavigationService.Navigate(new Uri("/MainPage.xaml", UriKind.Relative));
                 return;

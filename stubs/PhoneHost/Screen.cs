@@ -51,7 +51,10 @@ namespace PhoneHost
             var list = element as ItemsControl;
             if (text != null)
             {
-                output.WriteLine(label + Text(text));
+                if (element.XName != null || !string.IsNullOrEmpty(text.Text))
+                {
+                    output.WriteLine(label + Text(text));
+                }
             }
             else if (box != null)
             {

@@ -10,17 +10,16 @@ namespace Earthquakes.Tests
         {
             var first = Start("ok");
 
-            Assert.Contains("Allow access to my location?", Output.ToString());
+            Assert.Contains("Allow access to my location?", first);
             Assert.Contains("txtApplicationTitle: Earthquakes v1.0", first);
             Assert.Contains("[past hour] | past day | past 7 days", first);
             Assert.True(IsolatedStorage.ReadToIsolatedStorage("AllowAccessLocation", false));
             Assert.False(IsolatedStorage.ReadToIsolatedStorage("IsFirstStart", true));
 
-            Output.GetStringBuilder().Clear();
-            Start();
+            var second = Start();
             var settings = Do("tap settings");
 
-            Assert.DoesNotContain("Allow access to my location?", Output.ToString());
+            Assert.DoesNotContain("Allow access to my location?", second);
             Assert.Contains("tsAllowAccessLocation: Allow access to my location: On", settings);
             Assert.Contains("rbKilometers: (o) kilometers", settings);
             Assert.Contains("rbSortMagnitude: (o) magnitude", settings);

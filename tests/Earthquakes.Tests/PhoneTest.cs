@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
@@ -49,23 +50,22 @@ namespace Earthquakes.Tests
         protected string Start(params string[] answers)
         {
             Phone = new Phone(new StringReader(string.Join("\n", answers)), Output);
-            Phone.Launch();
-            return Last();
+            return Printed(Phone.Launch);
         }
 
         /// <summary>
-        /// Carries out a command as the user types it and returns the screen printed after it.
+        /// Carries out a command as the user types it and returns what the phone printed then.
         /// </summary>
         protected string Do(string command)
         {
-            Phone.Execute(command);
-            return Last();
+            return Printed(() => Phone.Execute(command));
         }
 
-        protected string Last()
+        private string Printed(Action action)
         {
-            var all = Output.ToString();
-            return all.Substring(all.LastIndexOf("> ") < 0 ? 0 : all.LastIndexOf("> "));
+            var start = Output.GetStringBuilder().Length;
+            action();
+            return Output.ToString().Substring(start);
         }
 
         /// <summary>
