@@ -73,9 +73,9 @@ namespace PhoneHost
             switch (words[0])
             {
                 case "tap":
-                    int item;
+                    var item = 0;
                     var numbered = words.Length > 2 && int.TryParse(words.Last(), out item);
-                    Do(() => Tap(page, numbered ? string.Join(" ", words.Skip(1).Take(words.Length - 2)) : rest, numbered ? int.Parse(words.Last()) : 0));
+                    Do(() => Tap(page, numbered ? string.Join(" ", words.Skip(1).Take(words.Length - 2)) : rest, item));
                     break;
                 case "swipe":
                     Do(() => page.Descendants().OfType<Pivot>().First().SelectedIndex = int.Parse(rest) - 1);

@@ -212,19 +212,16 @@ namespace System.Windows.Navigation
 {
     public class NavigationEventArgs : EventArgs
     {
-        internal NavigationEventArgs(Uri uri, object content)
+        internal NavigationEventArgs(Uri uri)
         {
             Uri = uri;
-            Content = content;
         }
 
         public Uri Uri { get; private set; }
-        public object Content { get; private set; }
     }
 
     public class NavigationFailedEventArgs : EventArgs
     {
-        public Exception Exception { get; internal set; }
     }
 
     public class NavigationContext
@@ -383,7 +380,7 @@ namespace Microsoft.Phone.Controls
         private void Show(PhoneApplicationPage page)
         {
             Content = page;
-            var args = new NavigationEventArgs(page.Uri, page);
+            var args = new NavigationEventArgs(page.Uri);
             page.NavigatedTo(args);
             var handler = Navigated;
             if (handler != null)

@@ -391,7 +391,6 @@ namespace System.Device.Location
 
     public class GeoPositionChangedEventArgs<T> : EventArgs
     {
-        public GeoPosition<T> Position { get; internal set; }
     }
 
     /// <summary>
@@ -441,12 +440,11 @@ namespace System.Device.Location
 
         private void Raise()
         {
-            var position = _device;
             Deployment.Current.Dispatcher.BeginInvoke(() =>
             {
                 if (Started.Contains(this))
                 {
-                    PositionChanged?.Invoke(this, new GeoPositionChangedEventArgs<GeoCoordinate> { Position = position });
+                    PositionChanged?.Invoke(this, new GeoPositionChangedEventArgs<GeoCoordinate>());
                 }
             });
         }
