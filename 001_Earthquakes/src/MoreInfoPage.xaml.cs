@@ -35,8 +35,9 @@ namespace Earthquakes
             // The map items control needs a collection, so the single selected quake is put into a
             // one-item list.
             mapItemsControl.ItemsSource = new ObservableCollection<EarthquakeItem>() {App.Context.SelectedEarthquakeItem};
-            // Centres on the quake at heading 0 degrees.
-            map.SetView(App.Context.SelectedEarthquakeItem.GeoLocation, 0d);
+            // Centres on the quake at zoom level 10, which frames the area around it as the map
+            // page does.
+            map.SetView(App.Context.SelectedEarthquakeItem.GeoLocation, 10d);
         }
 
         private void BtSwitchToAerial(object sender, EventArgs e)
@@ -116,22 +117,20 @@ namespace Earthquakes
                     iso.DeleteFile("TempJPEG.jpg");
                 }
 
-                IsolatedStorageFileStream fileStream = iso.CreateFile("TempJPEG.jpg");
-                // JPEG at quality 100 and at the page's pixel size; the 0 is the orientation
-                // argument.
-                bitmap.SaveJpeg(fileStream, bitmap.PixelWidth, bitmap.PixelHeight, 0, 100);
-                fileStream.Close();
+                using (IsolatedStorageFileStream fileStream = iso.CreateFile("TempJPEG.jpg"))
+                {
+                    // JPEG at quality 100 and at the page's pixel size; the 0 is the orientation
+                    // argument.
+                    bitmap.SaveJpeg(fileStream, bitmap.PixelWidth, bitmap.PixelHeight, 0, 100);
+                }
 
                 // The file is closed and reopened for reading, so the library reads the finished
-                // JPEG from its start.
-                fileStream = iso.OpenFile("TempJPEG.jpg", FileMode.Open, FileAccess.Read);
-
+                // JPEG from its start; both streams are closed even when saving fails.
+                using (IsolatedStorageFileStream fileStream = iso.OpenFile("TempJPEG.jpg", FileMode.Open, FileAccess.Read))
                 using (MediaLibrary library = new MediaLibrary())
                 {
                     library.SavePicture("earthquakes.jpg", fileStream);
                 }
-
-                fileStream.Close();
 
                 // Any failure while capturing is ignored, and sharing goes ahead without the
                 // picture.

@@ -16,10 +16,10 @@ namespace Earthquakes.Tests
 
             Assert.Contains("--- MoreInfoPage ---\nBerkeley\nMagnitude 4.7\n", details);
             Assert.Contains("Depth 8.10 km", details);
-            Assert.Contains("map: Aerial, centre 37.9200, -122.3100, zoom 0\n  pin 4.7 at 37.9200, -122.3100\n", details);
-            Assert.Contains("map: Aerial, centre 37.9200, -122.3100, zoom 1", Do("tap zoom in"));
+            Assert.Contains("map: Aerial, centre 37.9200, -122.3100, zoom 10\n  pin 4.7 at 37.9200, -122.3100\n", details);
+            Assert.Contains("map: Aerial, centre 37.9200, -122.3100, zoom 11", Do("tap zoom in"));
             Assert.Contains("map: Road,", Do("tap road"));
-            Assert.Contains("zoom 0", Do("tap zoom out"));
+            Assert.Contains("zoom 10", Do("tap zoom out"));
         }
 
         [Fact]
