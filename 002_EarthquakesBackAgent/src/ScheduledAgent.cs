@@ -76,9 +76,17 @@ namespace Earthquakes.BackAgent
                 // Dropping the "geo:" prefix turns namespaced elements like geo:lat into plain
                 // names (geolat, geolong) so Element lookups work without declaring the namespace.
                 var s = e.Result.Replace("geo:", "geo");
-                var xml = System.Xml.Linq.XElement.Parse(s);
+                var descendants = Enumerable.Empty<XElement>();
+                try
+                {
+                    var xml = System.Xml.Linq.XElement.Parse(s);
 
-                var descendants = xml.Descendants("item");
+                    descendants = xml.Descendants("item");
+                }
+                catch (System.Xml.XmlException)
+                {
+                    // A body that is not XML, such as an error page, leaves the list empty.
+                }
 
                 foreach (var item in descendants)
                 {
