@@ -296,11 +296,15 @@ namespace Earthquakes
             }
             catch (InvalidOperationException exception)
             {
-                // Only a task disabled by the user is reported; every other
-                // InvalidOperationException is swallowed without notice.
+                // A task disabled by the user gets its own message; any other failure shows the
+                // exception's.
                 if (exception.Message.Contains("BNS Error: The action is disabled"))
                 {
                     MessageBox.Show("Background agents for this application have been disabled by the user.");
+                }
+                else
+                {
+                    MessageBox.Show("The background agent could not be added: " + exception.Message);
                 }
             }
         }
@@ -469,8 +473,8 @@ namespace Earthquakes
                 if (_gcw == null)
                     _gcw = new GeoCoordinateWatcher();
                 _gcw.Start();
-                // The handler is added on every call, so the same watcher may get it more than
-                // once.
+                // Removed first, so the watcher holds the handler once however often this runs.
+                _gcw.PositionChanged -= PositionChanged;
                 _gcw.PositionChanged += PositionChanged;
             }
         }
@@ -494,14 +498,17 @@ namespace Earthquakes
             IsLoading = true;
             // The counter restarts at 0 and LoadingChange ends the load at 3, one per feed.
             _nbLoading = 0;
+            _refreshRound++;
             Load("http://earthquake.usgs.gov/earthquakes/catalogs/eqs1hour-M0.xml", EarthquakesPastHour);
             Load("http://earthquake.usgs.gov/earthquakes/catalogs/eqs1day-M0.xml", EarthquakesPastDay);
             Load("http://earthquake.usgs.gov/earthquakes/catalogs/eqs7day-M2.5.xml", EarthquakesPast7Days);
         }
 
         private int _nbLoading = 0;
+        private int _refreshRound;
         private void Load(string url, ObservableCollection<EarthquakeItem> collection)
         {
+            var round = _refreshRound;
             var wc = new GZipWebClient();
             wc.DownloadStringCompleted += (sender, e) =>
             {
@@ -510,7 +517,6 @@ namespace Earthquakes
                 var collec = e.UserState as ObservableCollection<EarthquakeItem>;
                 if (e.Error == null && collec != null)
                 {
-                    collec.Clear();
                     // The prefixes are removed so the namespaced tags can be read by plain names,
                     // e.g. "geo:lat" becomes "geolat" and "dc:subject" becomes "dcsubject".
                     var result = e.Result.Replace("geo:", "geo");
@@ -518,6 +524,8 @@ namespace Earthquakes
                     try
                     {
                         XElement el = XElement.Parse(result);
+                        // Cleared only once the body parses, so an error page keeps the list.
+                        collec.Clear();
                         var enumerable = el.Descendants("item");
                         foreach (var p in enumerable)
                         {
@@ -568,7 +576,9 @@ namespace Earthquakes
                     }
                 }
                 // Counted whatever the outcome, so a failed download still lets IsLoading return
-                // to false.
+                // to false; a download of an earlier Refresh is not counted.
+                if (round != _refreshRound)
+                    return;
                 _nbLoading++;
                 LoadingChange();
             };
