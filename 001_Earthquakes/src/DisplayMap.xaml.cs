@@ -25,6 +25,30 @@ namespace Earthquakes
             panelInformation.DataContext = App.Context;
             _panelInformation = panelInformation;
 
+            if (map != null)
+            {
+                // Attached once per page, not on each navigation to it, so a loading error shows
+                // one message box.
+                map.LoadingError += (sender, e) =>
+                                        {
+                                            MessageBox.Show("An error happened. Are you connected to Internet?",
+                                                            "An error happened", MessageBoxButton.OK);
+                                            // GoBack can throw if navigation is already under way,
+                                            // and that failure is deliberately ignored here.
+                                            try
+                                            {
+                                                if (NavigationService.CanGoBack)
+                                                {
+                                                    NavigationService.GoBack();
+                                                }
+                                            }
+                                            catch (Exception)
+                                            {
+
+                                            }
+                                        };
+            }
+
             GestureService.GetGestureListener(tbLink).Tap += GlTap;
         }
 
@@ -57,30 +81,6 @@ namespace Earthquakes
         protected override void OnNavigatedTo(NavigationEventArgs arg)
         {
             base.OnNavigatedTo(arg);
-
-            if (map != null)
-            {
-                // A new handler is attached on every navigation to this page, so a single loading
-                // error can show one message box per earlier visit.
-                map.LoadingError += (sender, e) =>
-                                        {
-                                            MessageBox.Show("An error happened. Are you connected to Internet?",
-                                                            "An error happened", MessageBoxButton.OK);
-                                            // GoBack can throw if navigation is already under way,
-                                            // and that failure is deliberately ignored here.
-                                            try
-                                            {
-                                                if (NavigationService.CanGoBack)
-                                                {
-                                                    NavigationService.GoBack();
-                                                }
-                                            }
-                                            catch (Exception)
-                                            {
-
-                                            }
-                                        };
-            }
 
             string qsCollection;
             if (!NavigationContext.QueryString.TryGetValue("collection", out qsCollection))
