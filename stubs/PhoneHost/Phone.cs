@@ -78,7 +78,13 @@ namespace PhoneHost
                     Do(() => Tap(page, numbered ? string.Join(" ", words.Skip(1).Take(words.Length - 2)) : rest, item));
                     break;
                 case "swipe":
-                    Do(() => page.Descendants().OfType<Pivot>().First().SelectedIndex = int.Parse(rest) - 1);
+                    var pivot = page.Descendants().OfType<Pivot>().FirstOrDefault();
+                    if (pivot == null || !int.TryParse(rest, out var index) || index < 1 || index > pivot.Items.Count)
+                    {
+                        _output.WriteLine("No pivot item " + rest + " to swipe to.");
+                        break;
+                    }
+                    Do(() => pivot.SelectedIndex = index - 1);
                     break;
                 case "type":
                     Do(() => ((TextBox)page.FindName(words[1])).Text = text);
