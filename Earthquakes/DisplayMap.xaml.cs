@@ -126,8 +126,7 @@ namespace Earthquakes
 
         private void bt_SwitchToAerial(object sender, EventArgs e)
         {
-            var amode = new AerialMode {ShouldDisplayLabels = true};
-            map.Mode = amode;
+            map.Mode = new AerialMode {ShouldDisplayLabels = true};
         }
 
         private void bt_SwitchToRoad(object sender, EventArgs e)
@@ -148,8 +147,7 @@ namespace Earthquakes
         /// </summary>
         private void bt_Next(object sender, EventArgs e)
         {
-            var isNext = EarthquakesItems.MoveNext();
-            if (!isNext)
+            if (!EarthquakesItems.MoveNext())
             {
                 // Reset can throw if the collection changed since the enumerator was taken, for
                 // example after a refresh.

@@ -68,16 +68,11 @@ namespace Earthquakes
             base.OnNavigatedTo(e);
 
             // sorting
-            var epmCV = Resources["EarthquakesPastHourSorted"] as CollectionViewSource;
             // Sorting runs on every visit so a change made on the settings page takes effect when
             // the user comes back.
-            SortCollection(epmCV);
-
-            var epdCV = Resources["EarthquakesPastDaySorted"] as CollectionViewSource;
-            SortCollection(epdCV);
-
-            var epwCV = Resources["EarthquakesPast7DaysSorted"] as CollectionViewSource;
-            SortCollection(epwCV);
+            SortCollection(Resources["EarthquakesPastHourSorted"] as CollectionViewSource);
+            SortCollection(Resources["EarthquakesPastDaySorted"] as CollectionViewSource);
+            SortCollection(Resources["EarthquakesPast7DaysSorted"] as CollectionViewSource);
 
             // Rebinding each list forces it to take the newly sorted view; changing
             // SortDescriptions alone may not refresh an already bound ListBox. Each list must have
@@ -175,8 +170,8 @@ namespace Earthquakes
             // Get the current installed version for the current assembly
             var assemblyName = Assembly.GetExecutingAssembly().FullName;
             string strAssembly = assemblyName.Split('=')[1];
-            string strFile = strAssembly.Split(',')[0];
-            var version = new Version(strFile);
+            string strVersion = strAssembly.Split(',')[0];
+            var version = new Version(strVersion);
 
             // Display the major and minor versions
             return string.Format("v{0}.{1}", version.Major, version.Minor);

@@ -42,9 +42,7 @@ namespace Earthquakes
 
         private void BtSwitchToAerial(object sender, EventArgs e)
         {
-            var mode = new AerialMode();
-            mode.ShouldDisplayLabels = true;
-            map.Mode = mode;
+            map.Mode = new AerialMode {ShouldDisplayLabels = true};
         }
 
         private void BtSwitchToRoad(object sender, EventArgs e)
@@ -106,9 +104,8 @@ namespace Earthquakes
         {
             try
             {
-                WriteableBitmap bitmap = null;
                 // Renders the whole page, map included, into a bitmap.
-                bitmap = new WriteableBitmap(this /* whole ui */, null);
+                var bitmap = new WriteableBitmap(this /* whole ui */, null);
 
                 IsolatedStorageFile iso = IsolatedStorageFile.GetUserStoreForApplication();
                 // The old temporary file is deleted so each capture starts from an empty file.
