@@ -526,8 +526,7 @@ namespace Earthquakes
                         XElement el = XElement.Parse(result);
                         // Cleared only once the body parses, so an error page keeps the list.
                         collec.Clear();
-                        var enumerable = el.Descendants("item");
-                        foreach (var p in enumerable)
+                        foreach (var item in el.Descendants("item"))
                         {
                             // A bad item is skipped, so one malformed entry does not lose the
                             // others.
@@ -535,16 +534,16 @@ namespace Earthquakes
                             {
                                 var eq = new EarthquakeItem()
                                 {
-                                    Id = p.Element("guid").Value,
-                                    Title = p.Element("title").Value,
-                                    Description = p.Element("description").Value,
+                                    Id = item.Element("guid").Value,
+                                    Title = item.Element("title").Value,
+                                    Description = item.Element("description").Value,
                                     Date =
-                                        DateTime.Parse(p.Element("pubDate").Value,
+                                        DateTime.Parse(item.Element("pubDate").Value,
                                                        new System.Globalization.CultureInfo("en-US")),
                                 };
-                                double lat = double.Parse(p.Element("geolat").Value,
+                                double lat = double.Parse(item.Element("geolat").Value,
                                                    new System.Globalization.CultureInfo("en-US"));
-                                double lon = double.Parse(p.Element("geolong").Value,
+                                double lon = double.Parse(item.Element("geolong").Value,
                                                    new System.Globalization.CultureInfo("en-US"));
                                 eq.GeoLocation = new Location()
                                                      {
@@ -552,13 +551,13 @@ namespace Earthquakes
                                                          Longitude = lon
                                                      };
 
-                                foreach (var p1 in p.Elements("dcsubject"))
+                                foreach (var subject in item.Elements("dcsubject"))
                                 {
                                     // Depth is the first subject value holding " km", kept as the
                                     // raw text.
-                                    if (p1.Value.Contains(" km"))
+                                    if (subject.Value.Contains(" km"))
                                     {
-                                        eq.Depth = p1.Value;
+                                        eq.Depth = subject.Value;
                                         break;
                                     }
                                 }
