@@ -83,20 +83,20 @@ namespace Earthquakes.BI
                 {
                     // Casts fail silently to the defaults, so a mistyped stored value behaves like
                     // an absent one.
-                    GeoCoordinate LastKnownLocation = IsolatedStorage.ReadToIsolatedStorage<GeoCoordinate>("LastKnownLocation", null);
-                    DateTime LastKnownLocationDateTime = IsolatedStorage.ReadToIsolatedStorage("LastKnownLocationDateTime", DateTime.MinValue);
-                    DistanceIn Units = IsolatedStorage.ReadToIsolatedStorage("Units", DistanceIn.Miles);
+                    GeoCoordinate lastKnownLocation = IsolatedStorage.ReadToIsolatedStorage<GeoCoordinate>("LastKnownLocation", null);
+                    DateTime lastKnownLocationDateTime = IsolatedStorage.ReadToIsolatedStorage("LastKnownLocationDateTime", DateTime.MinValue);
+                    DistanceIn units = IsolatedStorage.ReadToIsolatedStorage("Units", DistanceIn.Miles);
 
-                    if (LastKnownLocationDateTime == DateTime.MinValue ||
-                        LastKnownLocationDateTime.AddMinutes(15) < DateTime.Now ||
-                        LastKnownLocation == null)
+                    if (lastKnownLocationDateTime == DateTime.MinValue ||
+                        lastKnownLocationDateTime.AddMinutes(15) < DateTime.Now ||
+                        lastKnownLocation == null)
                     {
                         return distance;
                     }
 
                     try
                     {
-                        distance = Helpers.Between(Units, GeoLocation, LastKnownLocation);
+                        distance = Helpers.Between(units, GeoLocation, lastKnownLocation);
                     }
                     catch (Exception) { }
                 }

@@ -27,9 +27,7 @@ namespace Earthquakes.BI
                 // Math.Min clamps rounding so Asin never gets a value above 1; antipodal points
                 // give c = pi, about 12440 miles.
                 double c = 2 * Math.Asin(Math.Min(1, Math.Sqrt(a)));
-                double d = radius * c;
-
-                return d;
+                return radius * c;
             }
             catch (Exception)
             {
