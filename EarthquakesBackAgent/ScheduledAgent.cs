@@ -63,7 +63,7 @@ namespace Earthquakes.BackAgent
         protected override void OnInvoke(ScheduledTask task)
         {
             var client = new GZipWebClient();
-            client.DownloadStringCompleted += new DownloadStringCompletedEventHandler(ClientDownloadStringCompleted);
+            client.DownloadStringCompleted += ClientDownloadStringCompleted;
             client.DownloadStringAsync(new Uri("http://earthquake.usgs.gov/earthquakes/catalogs/eqs1hour-M0.xml"));
         }
 
@@ -79,7 +79,7 @@ namespace Earthquakes.BackAgent
                 var descendants = Enumerable.Empty<XElement>();
                 try
                 {
-                    var xml = System.Xml.Linq.XElement.Parse(s);
+                    var xml = XElement.Parse(s);
 
                     descendants = xml.Descendants("item");
                 }
