@@ -73,8 +73,8 @@ namespace Earthquakes
         // This code will not execute when the application is first launched
         private void Application_Activated(object sender, ActivatedEventArgs e)
         {
-            // Activation builds a fresh Context and does not re-run the memory check, so
-            // IsLowMemoryDevice keeps its default afterwards.
+            // Activation builds a fresh Context and does not re-run the memory check;
+            // IsLowMemoryDevice reads the value that the launch stored.
             Context = new Context();
         }
 
